@@ -163,6 +163,7 @@ namespace KactusBridge.Tests
                 object propietario = null;
                 object parametros = new object[] { 1 };
                 int errores;
+                int registros;
 
                 Assert.Equal(DBNull.Value, proxy.AS_ApplyUpdates("prov_cambios", new object[] { new object[] { 3, "Eva" } }, -1, out errores, ref propietario));
                 Assert.Equal(0, errores);
@@ -170,7 +171,7 @@ namespace KactusBridge.Tests
                 Assert.Equal(1, errores);
                 Assert.Contains("values", (string)((object[])resultado)[0]);
                 proxy.AS_Execute("prov_cambios", "DELETE FROM prov_cambios WHERE id = ?", ref parametros, ref propietario);
-                Assert.Equal(new object[] { new object[] { 2L }, new object[] { 3L } }, proxy.AS_GetRecords("prov_cambios", -1, out errores, 0, "SELECT id FROM prov_cambios ORDER BY id", ref parametros, ref propietario));
+                Assert.Equal(new object[] { new object[] { 2L }, new object[] { 3L } }, proxy.AS_GetRecords("prov_cambios", -1, out registros, 0, "SELECT id FROM prov_cambios ORDER BY id", ref parametros, ref propietario));
             }
         }
 
