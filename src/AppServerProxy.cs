@@ -77,15 +77,10 @@ namespace KactusBridge
                     return DBNull.Value;
                 return varTemporal;
             }
-            catch (TimeoutException)
+            catch (TimeoutException MyEx)
             {
-                InicializaServer();
-
-                varTemporal = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (varTemporal == null)
-                    return DBNull.Value;
-                return varTemporal;
+                // The server may already have applied the delta, so it is not sent again.
+                throw new COMException(MyEx.GetType().FullName + Message);
             }
             catch (Exception MyEx)
             {
@@ -546,19 +541,10 @@ namespace KactusBridge
 
                 return funValue;
             }
-            catch (TimeoutException)
+            catch (TimeoutException MyEx)
             {
-                InicializaServer();
-
-                object[] parData = (object[])pDataIN;
-
-                object[] parTemp;
-
-                int funValue = com.EjecutarSQL(parData, out parTemp, out pStError);
-
-                pDataOUT = parTemp;
-
-                return funValue;
+                // The server may already have run the statement, so it is not sent again.
+                throw new COMException(MyEx.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {
@@ -567,12 +553,13 @@ namespace KactusBridge
         }
 
         /// <summary>
-        /// Saves the connection values for reconnects and builds a new channel. The old channel is
-        /// not closed here.
+        /// Saves the connection values for reconnects, aborts the old channel and builds a new one.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA; g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new KactusDiscovery.ServiceWrapper<ServiceReference.IAppServerService>(valueA, valueB).Channel;
         }
 

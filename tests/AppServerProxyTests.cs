@@ -2,7 +2,10 @@ namespace KactusBridge.Tests
 {
     using System;
     using System.IO;
+    using System.Reflection;
     using System.Runtime.InteropServices;
+    using System.ServiceModel;
+    using System.Threading;
     using Xunit;
 
     /// <summary>
@@ -207,6 +210,42 @@ namespace KactusBridge.Tests
                 COMException ex = Assert.Throws<COMException>(() => proxy.AS_Execute("x", "DROP TABLE no_existe", ref parametros, ref propietario));
                 Assert.Contains("no such table: no_existe", ex.Message);
                 Assert.IsType<string>(proxy.AS_GetProviderNames());
+            }
+        }
+
+        /// <summary>
+        /// Gives the proxy's current channel a 200 ms timeout, far shorter than an insert into lenta.
+        /// </summary>
+        static void AgotarPronto(AppServerProxy proxy)
+        {
+            FieldInfo canal = typeof(AppServerProxy).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance);
+            ((IContextChannel)canal.GetValue(proxy)).OperationTimeout = TimeSpan.FromMilliseconds(200);
+        }
+
+        [Fact]
+        public void TiempoAgotado_NoRepiteLosCambios()
+        {
+            using (AppServerProxy proxy = servidor.Conectar("ana"))
+            {
+                object datos;
+                string error;
+                int errores;
+                object propietario = null;
+                proxy.EjecutarSQL(new object[] { "CREATE TABLE numeros (n INTEGER)" }, out datos, out error);
+                proxy.EjecutarSQL(new object[] { "WITH RECURSIVE c(n) AS (SELECT 1 UNION ALL SELECT n + 1 FROM c WHERE n < 400) INSERT INTO numeros SELECT n FROM c" }, out datos, out error);
+                proxy.EjecutarSQL(new object[] { "CREATE TABLE lenta (id INTEGER)" }, out datos, out error);
+                proxy.EjecutarSQL(new object[] { "CREATE TRIGGER lento AFTER INSERT ON lenta BEGIN SELECT count(*) FROM numeros a, numeros b, numeros c; END" }, out datos, out error);
+
+                // While a timed-out statement still runs, the stand-in under Mono drops new
+                // connections, so the next call waits until it has ended.
+                AgotarPronto(proxy);
+                Assert.Contains("El tiempo de inactividad", Assert.Throws<COMException>(() => proxy.EjecutarSQL(new object[] { "INSERT INTO lenta VALUES (1)" }, out datos, out error)).Message);
+                Thread.Sleep(2000);
+                Assert.Equal(1, proxy.EjecutarSQL(new object[] { "SELECT id FROM lenta" }, out datos, out error));
+                AgotarPronto(proxy);
+                Assert.Contains("El tiempo de inactividad", Assert.Throws<COMException>(() => proxy.AS_ApplyUpdates("lenta", new object[] { new object[] { 2 } }, -1, out errores, ref propietario)).Message);
+                Thread.Sleep(2000);
+                Assert.Equal(2, proxy.EjecutarSQL(new object[] { "SELECT id FROM lenta" }, out datos, out error));
             }
         }
 
