@@ -28,7 +28,7 @@ namespace KactusBridge
         /// Last login payload and connection values, kept so InicializaServer can rebuild the
         /// channel and log in again with no help from the client.
         /// </summary>
-        private object g_data_in; private object g_data_out; private string g_Txterror; private string g_valueA; private string g_valueB;
+        private object g_data_in; private object g_data_out; private string g_Txterror; private string g_servidor; private string g_servicio;
 
         string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
@@ -39,7 +39,7 @@ namespace KactusBridge
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_servicio);
             // ProgramLogin returns 0 on a communication failure or timeout, so a second drop here
             // is not reported and the retry that follows runs on the new channel.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -555,12 +555,12 @@ namespace KactusBridge
         /// <summary>
         /// Saves the connection values for reconnects, aborts the old channel and builds a new one.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string servicio)
         {
-            g_valueA = valueA; g_valueB = valueB;
+            g_servidor = servidor; g_servicio = servicio;
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IAppServerService>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IAppServerService>(servidor, servicio).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)

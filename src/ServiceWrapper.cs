@@ -3,15 +3,15 @@ namespace KactusDiscovery
     using System.ServiceModel;
 
     /// <summary>
-    /// Opens the channel to a remote service: valueA is the server (host or host:port) and valueB
-    /// the service name, reached at net.tcp://valueA/valueB, which gives the session that the
-    /// service contract requires.
+    /// Opens the channel to a remote service: servidor is the server (host or host:port) and
+    /// servicio the service name, reached at net.tcp://servidor/servicio, which gives the session
+    /// that the service contract requires.
     /// </summary>
     public class ServiceWrapper<T>
     {
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string servidor, string servicio)
         {
-            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + servidor + "/" + servicio));
             Channel = factory.CreateChannel();
         }
 
