@@ -30,7 +30,7 @@ namespace KactusBridge
         /// </summary>
         private object g_data_in; private object g_data_out; private string g_Txterror; private string g_servidor; private string g_servicio;
 
-        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         /// <summary>
         /// Reconnects with the saved connection values and replays the last ProgramLogin. It needs
@@ -80,7 +80,7 @@ namespace KactusBridge
             catch (TimeoutException MyEx)
             {
                 // The server may already have applied the delta, so it is not sent again.
-                throw new COMException(MyEx.GetType().FullName + Message);
+                throw new COMException(MyEx.GetType().FullName + MensajeInactividad);
             }
             catch (Exception MyEx)
             {
@@ -173,7 +173,7 @@ namespace KactusBridge
             }
             catch (TimeoutException MyEx)
             {
-                throw new COMException(MyEx.GetType().FullName + Message);
+                throw new COMException(MyEx.GetType().FullName + MensajeInactividad);
             }
             catch (Exception MyEx)
             {
@@ -198,7 +198,7 @@ namespace KactusBridge
             }
             catch (TimeoutException MyEx)
             {
-                throw new COMException(MyEx.GetType().FullName + Message);
+                throw new COMException(MyEx.GetType().FullName + MensajeInactividad);
             }
             catch (Exception MyEx)
             {
@@ -223,7 +223,7 @@ namespace KactusBridge
             }
             catch (TimeoutException MyEx)
             {
-                throw new COMException(MyEx.GetType().FullName + Message);
+                throw new COMException(MyEx.GetType().FullName + MensajeInactividad);
             }
             catch (Exception MyEx)
             {
@@ -248,7 +248,7 @@ namespace KactusBridge
             }
             catch (TimeoutException MyEx)
             {
-                throw new COMException(MyEx.GetType().FullName + Message);
+                throw new COMException(MyEx.GetType().FullName + MensajeInactividad);
             }
             catch (Exception MyEx)
             {
@@ -272,7 +272,7 @@ namespace KactusBridge
             }
             catch (TimeoutException MyEx)
             {
-                throw new COMException(MyEx.GetType().FullName + Message);
+                throw new COMException(MyEx.GetType().FullName + MensajeInactividad);
             }
             catch (Exception MyEx)
             {
@@ -358,13 +358,13 @@ namespace KactusBridge
             {
                 // Generic does not reconnect: both a dropped connection and a timeout report the
                 // inactivity message.
-                throw new COMException(MyEx.GetType().FullName + Message);
+                throw new COMException(MyEx.GetType().FullName + MensajeInactividad);
 
             }
             catch (TimeoutException MyEx)
             {
 
-                throw new COMException(MyEx.GetType().FullName + Message);
+                throw new COMException(MyEx.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -386,13 +386,13 @@ namespace KactusBridge
             }
             catch (CommunicationException MyEx)
             {
-                throw new COMException(MyEx.GetType().FullName + "  " + Message);
+                throw new COMException(MyEx.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (TimeoutException MyEx)
             {
 
-                throw new COMException(MyEx.GetType().FullName + "  " + Message);
+                throw new COMException(MyEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -414,13 +414,13 @@ namespace KactusBridge
             }
             catch (CommunicationException MyEx)
             {
-                throw new COMException(MyEx.GetType().FullName + "  " + Message);
+                throw new COMException(MyEx.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (TimeoutException MyEx)
             {
 
-                throw new COMException(MyEx.GetType().FullName + "  " + Message);
+                throw new COMException(MyEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -445,11 +445,11 @@ namespace KactusBridge
             }
             catch (CommunicationException MyEx)
             {
-                throw new COMException(MyEx.GetType().FullName + "  " + Message);
+                throw new COMException(MyEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException MyEx)
             {
-                throw new COMException(MyEx.GetType().FullName + "  " + Message);
+                throw new COMException(MyEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -472,11 +472,11 @@ namespace KactusBridge
             }
             catch (CommunicationException MyEx)
             {
-                throw new COMException(MyEx.GetType().FullName + "  " + Message);
+                throw new COMException(MyEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException MyEx)
             {
-                throw new COMException(MyEx.GetType().FullName + "  " + Message);
+                throw new COMException(MyEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -497,11 +497,11 @@ namespace KactusBridge
             }
             catch (CommunicationException MyEx)
             {
-                throw new COMException(MyEx.GetType().FullName + "  " + Message);
+                throw new COMException(MyEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException MyEx)
             {
-                throw new COMException(MyEx.GetType().FullName + "  " + Message);
+                throw new COMException(MyEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -544,7 +544,7 @@ namespace KactusBridge
             catch (TimeoutException MyEx)
             {
                 // The server may already have run the statement, so it is not sent again.
-                throw new COMException(MyEx.GetType().FullName + "  " + Message);
+                throw new COMException(MyEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
