@@ -462,9 +462,7 @@ namespace KactusBridge
             try
             {
                 object[] parData = (object[])pDataIN;
-                int functValue = com.GenerarRMT(parData);
-
-                return functValue;
+                return com.GenerarRMT(parData);
             }
             catch (FaultException ex)
             {
