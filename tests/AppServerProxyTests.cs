@@ -9,7 +9,7 @@ namespace KactusBridge.Tests
     using Xunit;
 
     /// <summary>
-    /// Each job of AppServerProxy against one stand-in server, then the rules the jobs rest on.
+    /// Each member of AppServerProxy against one stand-in server, then the rules they rest on.
     /// </summary>
     public class AppServerProxyTests : IClassFixture<Servidor>
     {
